@@ -29,6 +29,13 @@ namespace WarpMapMaker2
             : base(projector)
         {
             hardPoints = new Mesh3D(NumOfHorizontalMeshAtFourPointMode(), NumOfVerticalMeshAtFourPointMode());
+            // Each control point starts on the flat frame, at the grid vertex it stands on.
+            for (int meshIndex = 0; meshIndex < hardPoints.NumOfMesh; meshIndex++)
+            {
+                double h = Math.Min(hardPoints.MeshPositions[meshIndex].H * 4, NumOfHorizontalMesh - 1) / (double)(NumOfHorizontalMesh - 1);
+                double v = Math.Min(hardPoints.MeshPositions[meshIndex].V * 4, NumOfVerticalMesh - 1) / (double)(NumOfVerticalMesh - 1);
+                hardPoints.Mesh[meshIndex] = TopLeftVertex3D + h * HorzEdge3D + v * VertEdge3D;
+            }
             // Computes the result mesh at once so that a new screen has valid geometry to render.
             CalculateResultMesh3D();
         }

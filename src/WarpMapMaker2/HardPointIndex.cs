@@ -5,6 +5,9 @@ namespace WarpMapMaker2
     /// </summary>
     public class HardPointIndex
     {
+        // 探索前の頂点インデックス
+        public const int IDX_NOTSEARCHED = -1;
+
         // スクリーンのインデックス
         private int screenIndex;
 

@@ -698,7 +698,7 @@ namespace WarpMapMaker2
             // validity mesh returns true.
             System.Threading.Tasks.Parallel.For(0, this.validityMesh.NumOfMesh, (vertexIndex) =>
             {
-                if (this.validityMesh.Mesh[vertexIndex] != MeshValidity.MeshValue.Valid)
+                if (this.validityMesh.Mesh[vertexIndex] != eMeshValidity.Ok)
                 {
                     bImplementable = false;
                 }
