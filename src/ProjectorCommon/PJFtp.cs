@@ -974,7 +974,7 @@ namespace ProjectorCommon {
 
                 UInt16 wu16Data = 0;
 
-                if (pjCmd.OperationGet(eOperationId.WarpMapTransferMode, ref wu16Data) == eOperationResultType.Success) {
+                if (pjCmd.OperationGet(eOperationId.BlendMapTransferMode, ref wu16Data) == eOperationResultType.Success) {
                     bResult = true;
                     value = (int)wu16Data;
                 }
@@ -1232,7 +1232,7 @@ namespace ProjectorCommon {
 
             if (bPreviewMode && pjCmd != null && pjCmd.getSocket() != null) {
 
-                if (pjCmd.OperationSet(eOperationId.WarpMapTransferMode, (UInt16)param) == eOperationResultType.Success) {
+                if (pjCmd.OperationSet(eOperationId.BlendMapTransferMode, (UInt16)param) == eOperationResultType.Success) {
                     bResult = true;
                 }
 
@@ -1751,7 +1751,7 @@ namespace ProjectorCommon {
 
             if (bPreviewMode && pjCmd != null && pjCmd.getSocket() != null) {
 
-                if (pjCmd.OperationSet(eOperationId.WarpMapTransferUpdate, (UInt16)value) == eOperationResultType.Success) {
+                if (pjCmd.OperationSet(eOperationId.BlendingTransferUpdate, (UInt16)value) == eOperationResultType.Success) {
                     bResult = true;
                 }
 
@@ -3731,7 +3731,7 @@ namespace ProjectorCommon {
 
                 // Store 4 for preview, as in WarpMap_Preview.
                 if (WarpMapTransferUpdate(4) == false) {
-                    event_arg.Result = WarpMapSendResult.WarpMapTransferUpdate_Fail;
+                    event_arg.Result = WarpMapPreviewResult.WarpMapTransferUpdate_Fail;
                     return (bResult);
                 }
 

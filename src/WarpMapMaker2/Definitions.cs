@@ -58,3 +58,38 @@ namespace WarpMapMaker2
         public float** ppVals;
     }
 }
+
+namespace WarpMapMaker2
+{
+    /// <summary>
+    /// The projector's command codes, sent as the 16-bit command of a Get or Set request.
+    /// </summary>
+    public enum eOperationId
+    {
+        Power = 0x1000,
+        ModelId = 0x1001,
+        LensType = 0x1002,
+        LensIndex = 0x1003,
+        GeometricType = 0x1004,
+        ModelInfo = 0x1006,
+        WarpingMode = 0x2000,
+        GeometricMode = 0x2001,
+        BlendingMode = 0x2002,
+        Preview = 0x2003,
+        CursorType = 0x2004,
+        WarpMapTransferMode = 0x2100,
+        BlendMapTransferMode = 0x2101,
+        WarpMapTransferEnable = 0x2102,
+        BlendingTransferEnable = 0x2103,
+        WarpMapTransferUpdate = 0x2104,
+        BlendingTransferUpdate = 0x2105,
+        LastSendMap1 = 0x2111,
+        LastSendMap2 = 0x2112,
+        LastSendMap3 = 0x2113,
+        MenuNetwork = 0x2291,
+        FtpMode = 0x2A00,
+        WarpMapLoad = 0x2A01,
+    }
+
+    public enum eOperationResultType { Success, Error, Timeout }
+}
