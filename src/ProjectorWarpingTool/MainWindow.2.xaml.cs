@@ -4,8 +4,6 @@ using System.Windows.Controls;
 using WarpMapMaker2;
 using System.Windows.Threading;
 using ProjectorCommon;
-using OpenTK;
-using Config = ProjectorWarpingTool.Properties.Settings;
 
 namespace ProjectorWarpingTool
 {
@@ -588,10 +586,10 @@ namespace ProjectorWarpingTool
                     {
                         return;
                     }
-                    if (pjCommand.OperationGet(eOperationId.Preview, ref regValue) == WarpMapMaker2.eCommandStatus.Success && regValue == 1)
+                    if (pjCommand.OperationGet(eOperationId.Preview, ref regValue) == eOperationResultType.Success && regValue == 1)
                     {
                         bIsPreview = true;
-                        if (pjCommand.OperationGet(eOperationId.WarpingMode, ref regValue) == eCommandStatus.Success)
+                        if (pjCommand.OperationGet(eOperationId.WarpingMode, ref regValue) == eOperationResultType.Success)
                         {
                             m_ftpCtrl.previousWarpingMode = regValue;
                         }

@@ -1,5 +1,4 @@
 using ProjectorCommon;
-using ProjectorWarpingTool.ProBusinessLogic;
 using System;
 using System.Windows;
 using System.Windows.Controls;

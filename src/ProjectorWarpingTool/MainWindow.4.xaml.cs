@@ -110,7 +110,7 @@ namespace ProjectorWarpingTool
                 PointGDI[] hardpoints = null;
                 // Individual adjustment points are shown only in normal edit mode. In other modes
                 // null is passed, and the preview carries no points.
-                if(world.EditMode == WarpMapMaker2.GlobalDefine.EDIT_MODE.NORMAL_MODE)
+                if(world.EditMode == EditMode.FourPoint)
                 {
                     // The array is sized from the point count first, and the getter fills it in
                     // place. The GDI array then takes the same length so the conversion can fill
@@ -187,7 +187,7 @@ namespace ProjectorWarpingTool
 
             //個別調整点を送信プレビューに表示
             PointGDI[] hardpoints = null;
-            if (world.EditMode == WarpMapMaker2.GlobalDefine.EDIT_MODE.NORMAL_MODE)
+            if (world.EditMode == EditMode.FourPoint)
             {
                 Point3D[] p3d = new Point3D[screen.NumOfHardPointsGet(world.EditMode)];
                 screen.CurrentHardPoints3DGet(world.EditMode, ref p3d);
@@ -234,7 +234,7 @@ namespace ProjectorWarpingTool
                     npath += "\\ProjectorWarpingTool_InstructionGuide_Eng.pdf";
                     // A failure to open the PDF, such as a missing file or no viewer, is caught
                     // and ignored.
-                    System.Diagnostics.Process.Start(npath);
+                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(npath) { UseShellExecute = true });
                 }
                 catch (Exception exc)
                 {
@@ -246,7 +246,7 @@ namespace ProjectorWarpingTool
                 try
                 {
                     npath += "\\ProjectorWarpingTool_InstructionGuide_Jpn.pdf";
-                    System.Diagnostics.Process.Start(npath);
+                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(npath) { UseShellExecute = true });
                 }
                 catch (Exception exc)
                 {
@@ -258,7 +258,7 @@ namespace ProjectorWarpingTool
                 try
                 {
                     npath += "\\ProjectorWarpingTool_InstructionGuide_Chi.pdf";
-                    System.Diagnostics.Process.Start(npath);
+                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(npath) { UseShellExecute = true });
                 }
                 catch (Exception exc)
                 {

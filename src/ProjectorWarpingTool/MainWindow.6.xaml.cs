@@ -72,17 +72,17 @@ namespace ProjectorWarpingTool
                             // Preview OFFを行う
                             ushort nowGeometricMode = 0;
                             WarpMapMaker2.eOperationResultType opResult = pjCommand.OperationGet(WarpMapMaker2.eOperationId.GeometricMode, ref nowGeometricMode);
-                            if (opResult == WarpMapMaker2.eOperationResultType.OperationSuccess)
+                            if (opResult == WarpMapMaker2.eOperationResultType.Success)
                             {
                                 // The command order depends on the current geometric mode. If it
                                 // is already UserWarp, preview is turned off first, then the
                                 // warping mode is set. If it is not, the warping mode is set first
                                 // and the geometric mode is switched to UserWarp afterwards. Each
                                 // step runs only when the one before it returned OperationSuccess.
-                                if (nowGeometricMode == (ushort)WarpMapMaker2.eGeometricMode.UserWarp)
+                                if (nowGeometricMode == 4)
                                 {
                                     opResult = pjCommand.OperationSet(WarpMapMaker2.eOperationId.Preview, (ushort)0x00);
-                                    if (opResult == WarpMapMaker2.eOperationResultType.OperationSuccess)
+                                    if (opResult == WarpMapMaker2.eOperationResultType.Success)
                                     {
                                         int warpingType = m_pjModelInfo.getGeometricType();
                                         // The extra WarpingMode 0 write happens only for geometric
@@ -98,11 +98,11 @@ namespace ProjectorWarpingTool
                                                 opResult = pjCommand.OperationSet(WarpMapMaker2.eOperationId.WarpingMode, (ushort)0x00);
                                                 break;
                                         }
-                                        if (opResult == WarpMapMaker2.eOperationResultType.OperationSuccess)
+                                        if (opResult == WarpMapMaker2.eOperationResultType.Success)
                                         {
                                             // Warping Mode to Default
-                                            opResult = pjCommand.OperationSet(WarpMapMaker2.eOperationId.WarpingMode, (ushort)eWarpingMode.Mode3);
-                                            if (opResult == WarpMapMaker2.eOperationResultType.OperationSuccess)
+                                            opResult = pjCommand.OperationSet(WarpMapMaker2.eOperationId.WarpingMode, 2);
+                                            if (opResult == WarpMapMaker2.eOperationResultType.Success)
                                             {
                                                 ChangeWarpingMode();
                                             }
@@ -112,11 +112,11 @@ namespace ProjectorWarpingTool
                                 else
                                 {
                                     // Warping Mode to Default
-                                    opResult = pjCommand.OperationSet(WarpMapMaker2.eOperationId.WarpingMode, (ushort)eWarpingMode.Mode3);
-                                    if (opResult == WarpMapMaker2.eOperationResultType.OperationSuccess)
+                                    opResult = pjCommand.OperationSet(WarpMapMaker2.eOperationId.WarpingMode, 2);
+                                    if (opResult == WarpMapMaker2.eOperationResultType.Success)
                                     {
-                                        opResult = pjCommand.OperationSet(WarpMapMaker2.eOperationId.GeometricMode, (ushort)WarpMapMaker2.eGeometricMode.UserWarp);
-                                        if (opResult == WarpMapMaker2.eOperationResultType.OperationSuccess)
+                                        opResult = pjCommand.OperationSet(WarpMapMaker2.eOperationId.GeometricMode, 4);
+                                        if (opResult == WarpMapMaker2.eOperationResultType.Success)
                                         {
                                             ChangeWarpingMode();
                                         }
@@ -137,7 +137,7 @@ namespace ProjectorWarpingTool
                             // failed mode read, a failed preview-off or a failed mode write all
                             // lead to the same Message52 error, shown after the socket is already
                             // closed.
-                            if (opResult != WarpMapMaker2.eOperationResultType.OperationSuccess)
+                            if (opResult != WarpMapMaker2.eOperationResultType.Success)
                             {
                                 CustomMsgBox.Show(this, Properties.Resources.Message52, Properties.Resources.MainWindow_Title, MessageBoxButton.OK, MessageBoxImage.Error);
                             }
@@ -152,12 +152,12 @@ namespace ProjectorWarpingTool
                             {
                                 ushort nowGeometricMode = 0;
                                 WarpMapMaker2.eOperationResultType opResult = pjCommand.OperationGet(WarpMapMaker2.eOperationId.GeometricMode, ref nowGeometricMode);
-                                if (opResult == WarpMapMaker2.eOperationResultType.OperationSuccess)
+                                if (opResult == WarpMapMaker2.eOperationResultType.Success)
                                 {
-                                    if (nowGeometricMode == (ushort)WarpMapMaker2.eGeometricMode.UserWarp)
+                                    if (nowGeometricMode == 4)
                                     {
                                         opResult = pjCommand.OperationSet(WarpMapMaker2.eOperationId.Preview, (ushort)0x00);
-                                        if (opResult == WarpMapMaker2.eOperationResultType.OperationSuccess)
+                                        if (opResult == WarpMapMaker2.eOperationResultType.Success)
                                         {
                                             int warpingType = m_pjModelInfo.getGeometricType();
                                             switch (warpingType)
@@ -169,11 +169,11 @@ namespace ProjectorWarpingTool
                                                     opResult = pjCommand.OperationSet(WarpMapMaker2.eOperationId.WarpingMode, (ushort)0x00);
                                                     break;
                                             }
-                                            if (opResult == WarpMapMaker2.eOperationResultType.OperationSuccess)
+                                            if (opResult == WarpMapMaker2.eOperationResultType.Success)
                                             {
                                                 // Warping Mode to Default
-                                                opResult = pjCommand.OperationSet(WarpMapMaker2.eOperationId.WarpingMode, (ushort)eWarpingMode.Mode3);
-                                                if (opResult == WarpMapMaker2.eOperationResultType.OperationSuccess)
+                                                opResult = pjCommand.OperationSet(WarpMapMaker2.eOperationId.WarpingMode, 2);
+                                                if (opResult == WarpMapMaker2.eOperationResultType.Success)
                                                 {
                                                     ChangeWarpingMode();
                                                 }
@@ -183,11 +183,11 @@ namespace ProjectorWarpingTool
                                     else
                                     {
                                         // Warping Mode to Default
-                                        opResult = pjCommand.OperationSet(WarpMapMaker2.eOperationId.WarpingMode, (ushort)eWarpingMode.Mode3);
-                                        if (opResult == WarpMapMaker2.eOperationResultType.OperationSuccess)
+                                        opResult = pjCommand.OperationSet(WarpMapMaker2.eOperationId.WarpingMode, 2);
+                                        if (opResult == WarpMapMaker2.eOperationResultType.Success)
                                         {
-                                            opResult = pjCommand.OperationSet(WarpMapMaker2.eOperationId.GeometricMode, (ushort)WarpMapMaker2.eGeometricMode.UserWarp);
-                                            if (opResult == WarpMapMaker2.eOperationResultType.OperationSuccess)
+                                            opResult = pjCommand.OperationSet(WarpMapMaker2.eOperationId.GeometricMode, 4);
+                                            if (opResult == WarpMapMaker2.eOperationResultType.Success)
                                             {
                                                 ChangeWarpingMode();
                                             }
@@ -199,7 +199,7 @@ namespace ProjectorWarpingTool
 
                                 // Message52 covers every failure in this chain, including a failed
                                 // read of the current geometric mode.
-                                if (opResult != WarpMapMaker2.eOperationResultType.OperationSuccess)
+                                if (opResult != WarpMapMaker2.eOperationResultType.Success)
                                 {
                                     CustomMsgBox.Show(this, Properties.Resources.Message52, Properties.Resources.MainWindow_Title, MessageBoxButton.OK, MessageBoxImage.Error);
                                 }
@@ -367,14 +367,14 @@ namespace ProjectorWarpingTool
                             // Preview OFFを行う
                             ushort nowGeometricMode = 0;
                             WarpMapMaker2.eOperationResultType opResult = pjCommand.OperationGet(WarpMapMaker2.eOperationId.GeometricMode, ref nowGeometricMode);
-                            if (opResult == WarpMapMaker2.eOperationResultType.OperationSuccess)
+                            if (opResult == WarpMapMaker2.eOperationResultType.Success)
                             {
                                 // The command order here is the same as in the projection handler,
                                 // but the final warping mode written is Mode4.
-                                if (nowGeometricMode == (ushort)WarpMapMaker2.eGeometricMode.UserWarp)
+                                if (nowGeometricMode == 4)
                                 {
                                     opResult = pjCommand.OperationSet(WarpMapMaker2.eOperationId.Preview, (ushort)0x00);
-                                    if (opResult == WarpMapMaker2.eOperationResultType.OperationSuccess)
+                                    if (opResult == WarpMapMaker2.eOperationResultType.Success)
                                     {
                                         int warpingType = m_pjModelInfo.getGeometricType();
                                         switch (warpingType)
@@ -386,11 +386,11 @@ namespace ProjectorWarpingTool
                                                 opResult = pjCommand.OperationSet(WarpMapMaker2.eOperationId.WarpingMode, (ushort)0x00);
                                                 break;
                                         }
-                                        if (opResult == WarpMapMaker2.eOperationResultType.OperationSuccess)
+                                        if (opResult == WarpMapMaker2.eOperationResultType.Success)
                                         {
                                             // Warping Mode to Memory
-                                            opResult = pjCommand.OperationSet(WarpMapMaker2.eOperationId.WarpingMode, (ushort)eWarpingMode.Mode4);
-                                            if (opResult == WarpMapMaker2.eOperationResultType.OperationSuccess)
+                                            opResult = pjCommand.OperationSet(WarpMapMaker2.eOperationId.WarpingMode, 3);
+                                            if (opResult == WarpMapMaker2.eOperationResultType.Success)
                                             {
                                                 ChangeWarpingMode();
                                             }
@@ -400,11 +400,11 @@ namespace ProjectorWarpingTool
                                 else
                                 {
                                     // Warping Mode to Memory
-                                    opResult = pjCommand.OperationSet(WarpMapMaker2.eOperationId.WarpingMode, (ushort)eWarpingMode.Mode4);
-                                    if (opResult == WarpMapMaker2.eOperationResultType.OperationSuccess)
+                                    opResult = pjCommand.OperationSet(WarpMapMaker2.eOperationId.WarpingMode, 3);
+                                    if (opResult == WarpMapMaker2.eOperationResultType.Success)
                                     {
-                                        opResult = pjCommand.OperationSet(WarpMapMaker2.eOperationId.GeometricMode, (ushort)WarpMapMaker2.eGeometricMode.UserWarp);
-                                        if (opResult == WarpMapMaker2.eOperationResultType.OperationSuccess)
+                                        opResult = pjCommand.OperationSet(WarpMapMaker2.eOperationId.GeometricMode, 4);
+                                        if (opResult == WarpMapMaker2.eOperationResultType.Success)
                                         {
                                             ChangeWarpingMode();
                                         }
@@ -420,7 +420,7 @@ namespace ProjectorWarpingTool
                             pjCommand.CloseSocket();
 
                             // The last attempted command decides whether Message52 is shown.
-                            if (opResult != WarpMapMaker2.eOperationResultType.OperationSuccess)
+                            if (opResult != WarpMapMaker2.eOperationResultType.Success)
                             {
                                 CustomMsgBox.Show(this, Properties.Resources.Message52, Properties.Resources.MainWindow_Title, MessageBoxButton.OK, MessageBoxImage.Error);
                             }
@@ -434,12 +434,12 @@ namespace ProjectorWarpingTool
                             {
                                 ushort nowGeometricMode = 0;
                                 WarpMapMaker2.eOperationResultType opResult = pjCommand.OperationGet(WarpMapMaker2.eOperationId.GeometricMode, ref nowGeometricMode);
-                                if (opResult == WarpMapMaker2.eOperationResultType.OperationSuccess)
+                                if (opResult == WarpMapMaker2.eOperationResultType.Success)
                                 {
-                                    if (nowGeometricMode == (ushort)WarpMapMaker2.eGeometricMode.UserWarp)
+                                    if (nowGeometricMode == 4)
                                     {
                                         opResult = pjCommand.OperationSet(WarpMapMaker2.eOperationId.Preview, (ushort)0x00);
-                                        if (opResult == WarpMapMaker2.eOperationResultType.OperationSuccess)
+                                        if (opResult == WarpMapMaker2.eOperationResultType.Success)
                                         {
                                             int warpingType = m_pjModelInfo.getGeometricType();
                                             switch (warpingType)
@@ -451,11 +451,11 @@ namespace ProjectorWarpingTool
                                                     opResult = pjCommand.OperationSet(WarpMapMaker2.eOperationId.WarpingMode, (ushort)0x00);
                                                     break;
                                             }
-                                            if (opResult == WarpMapMaker2.eOperationResultType.OperationSuccess)
+                                            if (opResult == WarpMapMaker2.eOperationResultType.Success)
                                             {
                                                 // Warping Mode to Memory
-                                                opResult = pjCommand.OperationSet(WarpMapMaker2.eOperationId.WarpingMode, (ushort)eWarpingMode.Mode4);
-                                                if (opResult == WarpMapMaker2.eOperationResultType.OperationSuccess)
+                                                opResult = pjCommand.OperationSet(WarpMapMaker2.eOperationId.WarpingMode, 3);
+                                                if (opResult == WarpMapMaker2.eOperationResultType.Success)
                                                 {
                                                     ChangeWarpingMode();
                                                 }
@@ -465,11 +465,11 @@ namespace ProjectorWarpingTool
                                     else
                                     {
                                         // Warping Mode to Memory
-                                        opResult = pjCommand.OperationSet(WarpMapMaker2.eOperationId.WarpingMode, (ushort)eWarpingMode.Mode4);
-                                        if (opResult == WarpMapMaker2.eOperationResultType.OperationSuccess)
+                                        opResult = pjCommand.OperationSet(WarpMapMaker2.eOperationId.WarpingMode, 3);
+                                        if (opResult == WarpMapMaker2.eOperationResultType.Success)
                                         {
-                                            opResult = pjCommand.OperationSet(WarpMapMaker2.eOperationId.GeometricMode, (ushort)WarpMapMaker2.eGeometricMode.UserWarp);
-                                            if (opResult == WarpMapMaker2.eOperationResultType.OperationSuccess)
+                                            opResult = pjCommand.OperationSet(WarpMapMaker2.eOperationId.GeometricMode, 4);
+                                            if (opResult == WarpMapMaker2.eOperationResultType.Success)
                                             {
                                                 ChangeWarpingMode();
                                             }
@@ -479,7 +479,7 @@ namespace ProjectorWarpingTool
 
                                 pjCommand.CloseSocket();
 
-                                if (opResult != WarpMapMaker2.eOperationResultType.OperationSuccess)
+                                if (opResult != WarpMapMaker2.eOperationResultType.Success)
                                 {
                                     CustomMsgBox.Show(this, Properties.Resources.Message52, Properties.Resources.MainWindow_Title, MessageBoxButton.OK, MessageBoxImage.Error);
                                 }

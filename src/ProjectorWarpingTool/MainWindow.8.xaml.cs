@@ -74,7 +74,7 @@ namespace ProjectorWarpingTool
                             // if the one before it succeeded, so `result` holds the first failing
                             // step or the last success.
                             result = this.pjCommand.OperationGet(eOperationId.GeometricMode, ref preType);
-                            if (eOperationResultType.RESULT_SUCCESS == result)
+                            if (eOperationResultType.Success == result)
                             {
                                 // With geometric mode 4, preview is turned off and BlendingMode is
                                 // set to 0 and then to 2. Any other mode only sets BlendingMode to
@@ -82,13 +82,13 @@ namespace ProjectorWarpingTool
                                 if (4 == preType)
                                 {
                                     result = this.pjCommand.OperationSet(WarpMapMaker2.eOperationId.Preview, 0);
-                                    if (eOperationResultType.RESULT_SUCCESS == result)
+                                    if (eOperationResultType.Success == result)
                                     {
                                         result = this.pjCommand.OperationSet(WarpMapMaker2.eOperationId.BlendingMode, 0);
-                                        if (eOperationResultType.RESULT_SUCCESS == result)
+                                        if (eOperationResultType.Success == result)
                                         {
                                             result = this.pjCommand.OperationSet(WarpMapMaker2.eOperationId.BlendingMode, 2);
-                                            if (eOperationResultType.RESULT_SUCCESS == result)
+                                            if (eOperationResultType.Success == result)
                                             {
                                                 ChangeWarpingMode();
                                             }
@@ -98,7 +98,7 @@ namespace ProjectorWarpingTool
                                 else
                                 {
                                     result = this.pjCommand.OperationSet(WarpMapMaker2.eOperationId.BlendingMode, 2);
-                                    if (eOperationResultType.RESULT_SUCCESS == result)
+                                    if (eOperationResultType.Success == result)
                                     {
                                         ChangeWarpingMode();
                                     }
@@ -112,7 +112,7 @@ namespace ProjectorWarpingTool
                             this.pjCommand.CloseSocket();
                             // One generic message covers a failure at any step, including the
                             // GeometricMode query. The user is not told which step failed.
-                            if (eOperationResultType.RESULT_SUCCESS != result)
+                            if (eOperationResultType.Success != result)
                             {
                                 CustomMsgBox.Show(this, Properties.Resources.Message52, Properties.Resources.MainWindow_Title,
                                             MessageBoxButton.OK, MessageBoxImage.Error);
@@ -128,18 +128,18 @@ namespace ProjectorWarpingTool
                             {
                                 UInt16 preType = 0;
                                 result = operation.OperationGet(eOperationId.GeometricMode, ref preType);
-                                if (eOperationResultType.RESULT_SUCCESS == result)
+                                if (eOperationResultType.Success == result)
                                 {
                                     if (4 == preType)
                                     {
                                         result = operation.OperationSet(WarpMapMaker2.eOperationId.Preview, 0);
-                                        if (eOperationResultType.RESULT_SUCCESS == result)
+                                        if (eOperationResultType.Success == result)
                                         {
                                             result = operation.OperationSet(WarpMapMaker2.eOperationId.BlendingMode, 0);
-                                            if (eOperationResultType.RESULT_SUCCESS == result)
+                                            if (eOperationResultType.Success == result)
                                             {
                                                 result = operation.OperationSet(WarpMapMaker2.eOperationId.BlendingMode, 2);
-                                                if (eOperationResultType.RESULT_SUCCESS == result)
+                                                if (eOperationResultType.Success == result)
                                                 {
                                                     ChangeWarpingMode();
                                                 }
@@ -149,7 +149,7 @@ namespace ProjectorWarpingTool
                                     else
                                     {
                                         result = operation.OperationSet(WarpMapMaker2.eOperationId.BlendingMode, 2);
-                                        if (eOperationResultType.RESULT_SUCCESS == result)
+                                        if (eOperationResultType.Success == result)
                                         {
                                             ChangeWarpingMode();
                                         }
@@ -159,7 +159,7 @@ namespace ProjectorWarpingTool
                                 // OpenSocket fails, the else branch shows the error and nothing is
                                 // closed.
                                 operation.CloseSocket();
-                                if(eOperationResultType.RESULT_SUCCESS != result)
+                                if(eOperationResultType.Success != result)
                                 {
                                     CustomMsgBox.Show(this, Properties.Resources.Message52, Properties.Resources.MainWindow_Title,
                                             MessageBoxButton.OK, MessageBoxImage.Error);

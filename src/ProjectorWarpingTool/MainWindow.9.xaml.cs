@@ -58,7 +58,7 @@ namespace ProjectorWarpingTool
             {
                 // A blend map file is written to the temp folder only outside blend map editing,
                 // before the preview file is built.
-                CreateTemporaryFile(WarpOrBlendMap.BlendMap);
+                CreateTemporaryFile(4);
             }
 
 
@@ -99,7 +99,7 @@ namespace ProjectorWarpingTool
                 PointGDI[] hPoints = null;
                 // Hard points are sent with the preview only in point warping mode; in any other
                 // mode the encoder gets null.
-                if (world.EditMode == EditingMode.EditMode_PointWarping)
+                if (world.EditMode == EditMode.FourPoint)
                 {
                     Point3D[] hPoints3D
                        = new Point3D[world.Screens[0].NumOfHardPointsGet(world.EditMode)];

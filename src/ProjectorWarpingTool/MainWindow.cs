@@ -9,8 +9,6 @@ using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
 using Microsoft.Win32;
 
-using ProjectorWarpingTool.PJLinkHelper;
-using ProjectorWarpingTool.NetworkHelper;
 using WarpMapMaker2;
 
 namespace ProjectorWarpingTool

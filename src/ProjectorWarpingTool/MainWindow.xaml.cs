@@ -524,7 +524,7 @@ namespace ProjectorWarpingTool
                         if ((this.bPreviewMode == true) && ((this.pjCommand != null) && (this.pjCommand.getSocket() != null)))
                         {
                             ushort preview = 0;
-                            if (this.pjCommand.OperationGet(eOperationId.Preview, ref preview) != RESULT.NORMAL)
+                            if (this.pjCommand.OperationGet(eOperationId.Preview, ref preview) != eOperationResultType.Success)
                             {
                                 CustomMsgBox.Show(this, R.Message57, R.MainWindow_Title, MessageBoxButton.OK, MessageBoxImage.Error);
                                 return;
@@ -533,7 +533,7 @@ namespace ProjectorWarpingTool
                             // so a device that already has preview off gets no write.
                             if (preview == 1)
                             {
-                                if (this.pjCommand.OperationSet(eOperationId.Preview, 0) != RESULT.NORMAL)
+                                if (this.pjCommand.OperationSet(eOperationId.Preview, 0) != eOperationResultType.Success)
                                 {
                                     CustomMsgBox.Show(this, R.Message47, R.MainWindow_Title, MessageBoxButton.OK, MessageBoxImage.Error);
                                     return;
@@ -552,7 +552,7 @@ namespace ProjectorWarpingTool
                             if (command.OpenSocket())
                             {
                                 ushort preview = 0;
-                                if (command.OperationGet(eOperationId.Preview, ref preview) != RESULT.NORMAL)
+                                if (command.OperationGet(eOperationId.Preview, ref preview) != eOperationResultType.Success)
                                 {
                                     CustomMsgBox.Show(this, R.Message57, R.MainWindow_Title, MessageBoxButton.OK, MessageBoxImage.Error);
                                     command.CloseSocket();
@@ -560,7 +560,7 @@ namespace ProjectorWarpingTool
                                 }
                                 if (preview == 1)
                                 {
-                                    if (command.OperationSet(eOperationId.Preview, 0) != RESULT.NORMAL)
+                                    if (command.OperationSet(eOperationId.Preview, 0) != eOperationResultType.Success)
                                     {
                                         CustomMsgBox.Show(this, R.Message47, R.MainWindow_Title, MessageBoxButton.OK, MessageBoxImage.Error);
                                         command.CloseSocket();
@@ -694,9 +694,9 @@ namespace ProjectorWarpingTool
 
             // Edit, view and limiter modes belong to the session, not the snapshot. They are saved
             // here and put back on the restored world.
-            EditMode oldEditMode = world.EditMode;
-            ViewMode oldViewMode = world.ViewMode;
-            LimitterMode oldLimitterMode = world.LimitterMode;
+            EditMode oldEditMode = this.world.EditMode;
+            ViewMode oldViewMode = this.world.ViewMode;
+            LimitterMode oldLimitterMode = this.world.LimitterMode;
 
             this.UpdateMenu_Undo(false);
             this.UpdateMenu_Redo(false);
@@ -783,9 +783,9 @@ namespace ProjectorWarpingTool
                 return;
             }
 
-            EditMode oldEditMode = world.EditMode;
-            ViewMode oldViewMode = world.ViewMode;
-            LimitterMode oldLimitterMode = world.LimitterMode;
+            EditMode oldEditMode = this.world.EditMode;
+            ViewMode oldViewMode = this.world.ViewMode;
+            LimitterMode oldLimitterMode = this.world.LimitterMode;
 
             this.UpdateMenu_Undo(false);
             this.UpdateMenu_Redo(false);
