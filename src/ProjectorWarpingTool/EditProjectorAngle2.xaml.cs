@@ -53,13 +53,14 @@ namespace ProjectorWarpingTool
             double dblVerticalAngleInDegree = (Math.Atan2(dblVerticalOffset, 1.0) * 360) / (Math.PI * 2);
             double dblcalcedHorizontalAngleInDegree = Math.Round(dblHorizontalAngleInDegree);
             double dblcalcedVerticalAngleInDegree = Math.Round(dblVerticalAngleInDegree);
+            // The tele (narrowest) field of view is the slider's lower bound and the wide field of
+            // view is its upper bound. They are set first, since each value set also fills its
+            // text box, which sets the slider back.
+            HorizontalFieldOfViewAngleSlider.Minimum = Math.Round(dblHorizontalFieldOfViewTeleInDegree);
+            HorizontalFieldOfViewAngleSlider.Maximum = Math.Round(dblHorizontalFieldOfViewWideInDegree);
             HorizontalAngleSlider.Value = dblcalcedHorizontalAngleInDegree;
             VerticalAngleSlider.Value = dblcalcedVerticalAngleInDegree;
             HorizontalFieldOfViewAngleSlider.Value = Math.Round(dblHorizontalFieldOfViewInDegree);
-            // The tele (narrowest) field of view is the slider's lower bound and the wide field of
-            // view is its upper bound.
-            HorizontalFieldOfViewAngleSlider.Minimum = Math.Round(dblHorizontalFieldOfViewTeleInDegree);
-            HorizontalFieldOfViewAngleSlider.Maximum = Math.Round(dblHorizontalFieldOfViewWideInDegree);
 
             // These copies are kept so that Cancel can put the incoming values back.
             dblHorizontalOffsetPrev = dblHorizontalOffset;
@@ -164,7 +165,6 @@ namespace ProjectorWarpingTool
                 dblHorizontalOffset = dblHorizontalOffsetPrev;
                 dblVerticalOffset = dblVerticalOffsetPrev;
                 dblHorizontalFieldOfViewInDegree = dblHorizontalFieldOfViewInDegreePrev;
-                Close();
             }
         }
 
@@ -194,17 +194,21 @@ namespace ProjectorWarpingTool
             Close();
         }
 
+        /// <summary>
+        /// A slider shows its whole degrees in its text box; the text box's TextChanged then sets
+        /// the slider and updates the world.
+        /// </summary>
         private void ValueChanged_HorizontalAngle(object sender, System.Windows.RoutedEventArgs e)
         {
-
+            HorizontalAngleValue.Text = Math.Round(HorizontalAngleSlider.Value).ToString();
         }
         private void ValueChanged_VerticalAngle(object sender, System.Windows.RoutedEventArgs e)
         {
-
+            VerticalAngleValue.Text = Math.Round(VerticalAngleSlider.Value).ToString();
         }
         private void ValueChanged_HorizontalFieldOfViewAngle(object sender, System.Windows.RoutedEventArgs e)
         {
-
+            HorizontalFieldOfViewValue.Text = Math.Round(HorizontalFieldOfViewAngleSlider.Value).ToString();
         }
         private void TextChanged_HorizontalAngle(object sender, System.Windows.RoutedEventArgs e)
         {

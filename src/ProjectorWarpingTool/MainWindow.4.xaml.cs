@@ -344,12 +344,7 @@ namespace ProjectorWarpingTool
                 }
 
                 //マルチメディアボード
-                if (m_pjModelInfo.getMultimediaBoardFlag())
-                {
-                    // The flag is only ever set to true here and never reset, so it stays on for
-                    // later transfers.
-                    m_ftpCtrl.bMultimediaBoardFlag = true;
-                }
+                m_ftpCtrl.bMultimediaBoardFlag = m_pjModelInfo.getMultimediaBoardFlag();
 
                 // The delta flag and service IP are copied on every run, so a change of model
                 // takes effect on the next transfer.

@@ -548,7 +548,7 @@ namespace ProjectorWarpingTool
                             // Without an open preview session, a short-lived connection is opened
                             // only to read and clear the preview state. It is closed on every path
                             // out of this branch, including the error returns.
-                            PJCommand command = new PJCommand(this.m_pjModelInfo.getIPaddress(), 0x25F8 + 0x30);
+                            PJCommand command = new PJCommand(this.m_pjModelInfo.getIPaddress(), 9720);
                             if (command.OpenSocket())
                             {
                                 ushort preview = 0;

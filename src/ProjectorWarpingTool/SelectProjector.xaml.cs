@@ -661,9 +661,7 @@ namespace ProjectorWarpingTool
 		/// <param name="IsMultiSort">複数ソートをサポートする場合はtrue</param>
 		public void SortListView(ListView listView, string headerTagName, bool IsMultiSort)
 		{
-			// Both conditions must hold for this early return, so an empty list still goes on to
-			// the sort code below.
-			if (listView.Items == null && listView.Items.Count == 0) return;
+			if (listView.Items == null || listView.Items.Count == 0) return;
 
 			// 直前に指定された項目のソート方向を取得し、反転させる
 			var sortDescs = listView.Items.SortDescriptions.Where(x => x.PropertyName == headerTagName);
