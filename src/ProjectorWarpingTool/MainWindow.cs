@@ -891,10 +891,69 @@ namespace ProjectorWarpingTool
             {
                 Menu_Help_Contents(sender, e);
             }
+            if (!mainToolBar1.IsEnabled || world == null || bInitializing || m_ftpRunningFlg)
+            {
+                return;
+            }
+
+            // Ctrl with an arrow grabs the next hard point in that direction, once a press; an
+            // arrow alone moves the grabbed point a pixel (ten with Shift); I and O zoom. The
+            // moves and zooms are committed as one undo step when the key is released.
+            string keyName = e.Key.ToString();
+            ModifierKeys modifierKeys = Keyboard.Modifiers;
+            bool bShift = (modifierKeys & ModifierKeys.Shift) != 0;
+            bool bControl = (modifierKeys & ModifierKeys.Control) != 0;
+            bool bNewKey = IsNewKey(keyName, bShift, (modifierKeys & ModifierKeys.Alt) != 0, bControl, (modifierKeys & ModifierKeys.Windows) != 0);
+            int step = bShift ? 10 : 1;
+            int dx = 0, dy = 0;
+            eIncrementDirection direction;
+            switch (keyName)
+            {
+                case "Up": direction = eIncrementDirection.Up; dy = -step; bKeyDown_Up = !bControl; break;
+                case "Down": direction = eIncrementDirection.Down; dy = step; bKeyDown_Down = !bControl; break;
+                case "Left": direction = eIncrementDirection.Left; dx = -step; bKeyDown_Left = !bControl; break;
+                case "Right": direction = eIncrementDirection.Right; dx = step; bKeyDown_Right = !bControl; break;
+                case "I":
+                case "O":
+                    world.MoveScreen(0, 0.0, 0.0, keyName == "I" ? 0.01 : -0.01, m_pjModelInfo.getGeometricType(), world.Projector.BlendMapEditMode);
+                    world.Screens[0].ReduceScreenForAllMeshIsInProjector(world.Projector, world.LimitterMode, m_pjModelInfo.getGeometricType(), world.Projector.BlendMapEditMode);
+                    bKeyDown_ZoomIn = keyName == "I";
+                    bKeyDown_ZoomOut = keyName == "O";
+                    Controller.KeyBoardGrabbedHardPointIndexReflesh(ref world, ref keyboardGrabbedHardPointIndex);
+                    KeyboardEdited();
+                    e.Handled = true;
+                    return;
+                default:
+                    return;
+            }
+            if (bControl)
+            {
+                if (bNewKey)
+                {
+                    Controller.KeyBoardGrabbedHardPointIndexIncrement(ref world, ref keyboardGrabbedHardPointIndex, direction);
+                    bIsRenderReserved = true;
+                }
+            }
+            else
+            {
+                Controller.KeyBoardGrabbedHardPointMove(ref world, ref keyboardGrabbedHardPointIndex, dx, dy, m_pjModelInfo.getGeometricType(), world.Projector.BlendMapEditMode);
+                KeyboardEdited();
+            }
+            e.Handled = true;
+        }
+
+        private void KeyboardEdited()
+        {
+            UpdateMenu_SendWarpMap(world);
+            hardPoints.GetHardPointFromScreens(world.Screens, world.Viewport, world.EditMode);
+            bIsRenderReserved = true;
+            bEditFlag = true;
         }
 
         private void mainWindow_KeyUp(object sender, KeyEventArgs e)
         {
+            // The next press of the same key is a new one.
+            prevoiusKeyName = null;
             string keys1 = e.Key.ToString();
             ModifierKeys modifierkeys = Keyboard.Modifiers;
 

@@ -72,6 +72,28 @@ namespace ProjectorWarpingTool.Tests
         }
 
         [Fact]
+        public void AKeyboardMoveThatFoldsTheMeshIsRefused()
+        {
+            World world = NewWorld();
+            world.EditMode = EditMode.Mesh;
+            HardPointIndex grabbed = null;
+            var target = new HardPointIndex(0, 17 + 1);
+            Controller.KeyBoardGrabbedHardPointIndexSet(ref world, ref grabbed, ref target);
+            Point2D before = grabbed.HardPoint2D;
+            PointGDI node = world.Screens[0].ResultMeshPJ.Mesh[17 + 1];
+
+            // Two cells to the left folds the mesh: the screen and the grab stay where they were.
+            Controller.KeyBoardGrabbedHardPointMove(ref world, ref grabbed, -210, 0, 0, false);
+            Assert.Equal(node.X, world.Screens[0].ResultMeshPJ.Mesh[17 + 1].X, 6);
+            Assert.Equal(before.X, grabbed.HardPoint2D.X);
+
+            // Nothing grabbed: nothing moves.
+            HardPointIndex none = null;
+            Controller.KeyBoardGrabbedHardPointMove(ref world, ref none, 10, 0, 0, false);
+            Assert.Equal(node.X, world.Screens[0].ResultMeshPJ.Mesh[17 + 1].X, 6);
+        }
+
+        [Fact]
         public void KeyboardIncrementWalksTheHardPointsAndStops()
         {
             World world = NewWorld();
