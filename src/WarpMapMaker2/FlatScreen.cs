@@ -42,9 +42,17 @@ namespace WarpMapMaker2
 
         public override void CalculateRawMesh3D(Mesh3D rawMesh3D)
         {
+            CalculateRawMesh3DFlat(this, rawMesh3D);
+        }
+
+        /// <summary>
+        /// The screen's parallelogram: top left + H * horizontal edge + V * vertical edge.
+        /// </summary>
+        internal static void CalculateRawMesh3DFlat(Screen screen, Mesh3D rawMesh3D)
+        {
             Parallel.For(0, rawMesh3D.Mesh.Length, vertexIndex =>
             {
-                rawMesh3D.Mesh[vertexIndex] = this.TopLeftVertex3D + rawMesh3D.MeshProgresses[vertexIndex].H * HorzEdge3D + rawMesh3D.MeshProgresses[vertexIndex].V * VertEdge3D;
+                rawMesh3D.Mesh[vertexIndex] = screen.TopLeftVertex3D + rawMesh3D.MeshProgresses[vertexIndex].H * screen.HorzEdge3D + rawMesh3D.MeshProgresses[vertexIndex].V * screen.VertEdge3D;
             });
         }
 

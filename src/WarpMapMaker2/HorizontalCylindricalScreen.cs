@@ -76,10 +76,7 @@ namespace WarpMapMaker2
         {
             if (Math.Abs(depression) <= 1e-06)
             {
-                Parallel.For(0, rawMesh3D.Mesh.Length, vertexIndex =>
-                {
-                    rawMesh3D.Mesh[vertexIndex] = this.TopLeftVertex3D + rawMesh3D.MeshProgresses[vertexIndex].H * HorzEdge3D + rawMesh3D.MeshProgresses[vertexIndex].V * VertEdge3D;
-                });
+                FlatScreen.CalculateRawMesh3DFlat(this, rawMesh3D);
                 return;
             }
             // The arch formula of ToricScreen's left-right curve: the angle comes from V, and H
