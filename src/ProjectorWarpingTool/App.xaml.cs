@@ -35,7 +35,9 @@ namespace ProjectorWarpingTool
 				// owned.
 				mutex = null;
 				Shutdown();
+				return;
 			}
+			new MainWindow().Show();
 		}
 
 		/// <summary>

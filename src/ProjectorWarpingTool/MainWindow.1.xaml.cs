@@ -176,7 +176,11 @@ namespace ProjectorWarpingTool
         private void changeWarpingModeTimer_Tick(object sender, EventArgs e)
         {
             changeWarpingModeTimer.Stop();
-            UpdateMenu_WarpingMode();
+            // Blend-map editing keeps the menu disabled.
+            if (!world.Projector.BlendMapEditMode)
+            {
+                UpdateMenu_WarpingMode();
+            }
         }
 
         /// <summary>

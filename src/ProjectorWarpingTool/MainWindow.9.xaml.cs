@@ -23,11 +23,12 @@ namespace ProjectorWarpingTool
         private void UpdatePreview()
         {
             // Only one transfer runs at a time; the flag is set after the worker starts and is
-            // expected to be cleared by the completion handler, so calls made in between do
-            // nothing.
+            // expected to be cleared by the completion handler, so calls made in between are
+            // reserved for pjTimer to send once the transfer has ended.
             if (m_ftpRunningFlg)
             {
                 //フォルダ閲覧中・転送中はスルー
+                bIsPreviewUpdateReserved = true;
                 return;
             }
 

@@ -597,7 +597,7 @@ namespace ProjectorWarpingTool
 
                 UpdateMenu_SendWarpMap(world);
 
-                UpdateMenu_Resolution(m_pjModelInfo.getHorizontalResolution(), m_pjModelInfo.getVerticalResolution(), m_pjModelInfo.getLensTypeFlag(), m_pjModelInfo.getGeometricType());
+                UpdateMenu_Resolution(m_pjModelInfo.getHorizontalResolution(), m_pjModelInfo.getVerticalResolution(), m_pjModelInfo.getResolutionFlag(), m_pjModelInfo.getGeometricType());
 
                 UpdateMenu_LensType(m_pjModelInfo.getLensType(), m_pjModelInfo.getLensTypeFlag());
 
@@ -849,7 +849,7 @@ namespace ProjectorWarpingTool
 
                 UpdateMenu_SendWarpMap(world);
 
-                UpdateMenu_Resolution(m_pjModelInfo.getHorizontalResolution(), m_pjModelInfo.getVerticalResolution(), m_pjModelInfo.getLensTypeFlag(), m_pjModelInfo.getGeometricType());
+                UpdateMenu_Resolution(m_pjModelInfo.getHorizontalResolution(), m_pjModelInfo.getVerticalResolution(), m_pjModelInfo.getResolutionFlag(), m_pjModelInfo.getGeometricType());
 
                 UpdateMenu_LensType(m_pjModelInfo.getLensType(), m_pjModelInfo.getLensTypeFlag());
 
@@ -909,12 +909,17 @@ namespace ProjectorWarpingTool
             eIncrementDirection direction;
             switch (keyName)
             {
-                case "Up": direction = eIncrementDirection.Up; dy = -step; bKeyDown_Up = !bControl; break;
-                case "Down": direction = eIncrementDirection.Down; dy = step; bKeyDown_Down = !bControl; break;
-                case "Left": direction = eIncrementDirection.Left; dx = -step; bKeyDown_Left = !bControl; break;
-                case "Right": direction = eIncrementDirection.Right; dx = step; bKeyDown_Right = !bControl; break;
+                case "Up": direction = eIncrementDirection.Up; dy = -step; break;
+                case "Down": direction = eIncrementDirection.Down; dy = step; break;
+                case "Left": direction = eIncrementDirection.Left; dx = -step; break;
+                case "Right": direction = eIncrementDirection.Right; dx = step; break;
                 case "I":
                 case "O":
+                    // Zoom is disabled in blend-map editing, as its menus and buttons are.
+                    if (world.Projector.BlendMapEditMode)
+                    {
+                        return;
+                    }
                     world.MoveScreen(0, 0.0, 0.0, keyName == "I" ? 0.01 : -0.01, m_pjModelInfo.getGeometricType(), world.Projector.BlendMapEditMode);
                     world.Screens[0].ReduceScreenForAllMeshIsInProjector(world.Projector, world.LimitterMode, m_pjModelInfo.getGeometricType(), world.Projector.BlendMapEditMode);
                     bKeyDown_ZoomIn = keyName == "I";
@@ -934,9 +939,14 @@ namespace ProjectorWarpingTool
                     bIsRenderReserved = true;
                 }
             }
-            else
+            else if (keyboardGrabbedHardPointIndex != null)
             {
+                // With no point grabbed nothing moves, so no edit and no undo step on key-up.
                 Controller.KeyBoardGrabbedHardPointMove(ref world, ref keyboardGrabbedHardPointIndex, dx, dy, m_pjModelInfo.getGeometricType(), world.Projector.BlendMapEditMode);
+                bKeyDown_Up |= keyName == "Up";
+                bKeyDown_Down |= keyName == "Down";
+                bKeyDown_Left |= keyName == "Left";
+                bKeyDown_Right |= keyName == "Right";
                 KeyboardEdited();
             }
             e.Handled = true;
@@ -947,6 +957,9 @@ namespace ProjectorWarpingTool
             UpdateMenu_SendWarpMap(world);
             hardPoints.GetHardPointFromScreens(world.Screens, world.Viewport, world.EditMode);
             bIsRenderReserved = true;
+            // Key-up previews delta models; the others are previewed by pjTimer, as the zoom
+            // handlers reserve it.
+            bIsPreviewUpdateReserved |= !m_pjModelInfo.m_bDeltaModelFlag;
             bEditFlag = true;
         }
 

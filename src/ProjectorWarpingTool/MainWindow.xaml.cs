@@ -584,6 +584,18 @@ namespace ProjectorWarpingTool
                     m_pjModelInfo.setProjectorModelType(world.Projector.ProjectorModelType);
                     m_pjModelInfo.setWarpMapVersion(world.Projector.WarpMapVersion);
 
+                    // bLoadData stays true only around the resolution and lens changes, so those
+                    // routines can tell a file load from a user menu change. When a lock is on,
+                    // the file's value has already been checked as equal and is not applied.
+                    bLoadData = true;
+                    if (!resolutionLock)
+                        ChangeResolution(world.Projector.HorizontalResolution, world.Projector.VerticalResolution, world.Projector.BlendMapEditMode);
+                    if (!lensTypeLock)
+                        ChangeLensType(world.Projector.LensType, world.Projector.BlendMapEditMode);
+                    bLoadData = false;
+
+                    // The screen type is changed after the resolution and lens changes, which build
+                    // a flat world, so screen_type matches the loaded screen.
                     string typeName = world.Screens[0].GetType().Name;
                     if (typeName == "FlatScreen") this.ScreenTypeChange(0);
                     else if (typeName == "HorizontalCylindricalScreen") this.ScreenTypeChange(1);
@@ -594,16 +606,6 @@ namespace ProjectorWarpingTool
                     else if (typeName == "VerticalFoldedScreen") this.ScreenTypeChange(6);
                     else if (typeName == "CoarseGridScreen") this.ScreenTypeChange(7);
                     else this.ScreenTypeChange(0);
-
-                    // bLoadData stays true only around the resolution and lens changes, so those
-                    // routines can tell a file load from a user menu change. When a lock is on,
-                    // the file's value has already been checked as equal and is not applied.
-                    bLoadData = true;
-                    if (!resolutionLock)
-                        ChangeResolution(world.Projector.HorizontalResolution, world.Projector.VerticalResolution, world.Projector.BlendMapEditMode);
-                    if (!lensTypeLock)
-                        ChangeLensType(world.Projector.LensType, world.Projector.BlendMapEditMode);
-                    bLoadData = false;
 
                     // The new world is installed only after screen type, resolution and lens have
                     // been switched. Undo history is then restarted with the loaded state as its
