@@ -6,7 +6,7 @@ namespace WarpMapMaker2
 
     public enum EditMode { FourPoint, Mesh }
 
-    public enum ViewMode { FillWindow, Small, ProjectorSim, Single, Divide, OneToOne }
+    public enum ViewMode { FillWindow, Small, ProjectorSim, OneToOne = ProjectorSim, Single, Divide }
 
     public enum eIncrementDirection { Up, Down, Left, Right }
 

@@ -1,7 +1,8 @@
 /*
  * Stand-in for eWARP4.dll, the warp chip maker's native grid check, which can't be had.
- * gridcheck_Type1 marks each node of a warp grid: 0 when the node lies on the output image and
- * the cell that it spans is not folded, 1 otherwise. GridLimitter reads the marks from pS.
+ * gridcheck_Type1 marks each node of a warp grid: 0 when the node lies on the output image (with a
+ * margin of one pixel on every side) and the cell that it spans is not folded, 1 otherwise.
+ * GridLimitter reads the marks from pS.
  */
 #include <stddef.h>
 
@@ -30,7 +31,8 @@ int gridcheck_Type1(const float *params, int win, int hin, int wout, int hout,
     for (int i = 0; i < w; i++) {
         for (int j = 0; j < h; j++) {
             float x = pX->ppVals[i][j], y = pY->ppVals[i][j];
-            int bad = x < 0 || y < 0 || x > wout || y > hout;
+            /* on the image with the one-pixel margin that Screen's own in-screen test allows */
+            int bad = x < -1 || y < -1 || x >= wout + 1 || y >= hout + 1;
             /* the cell that this node spans; the last column and row use the one before them */
             int i0 = i < w - 1 ? i : i - 1, j0 = j < h - 1 ? j : j - 1;
             if (i0 >= 0 && j0 >= 0 &&

@@ -124,6 +124,7 @@ namespace ProjectorWarpingTool.Tests
             world.Screens[0].DesiredHardPoints2DSet(1, new Point2D(0.9, 0.6), EditMode.FourPoint, world.Projector, world.Projector, LimitterMode.Geo);
             ((ToricScreen)world.Screens[0]).DepressionTopBottom = 0.3;
             world.Screens[0].CalculateResultMesh3D();
+            world.ViewMode = ViewMode.OneToOne;
 
             var serializer = new XmlSerializer(typeof(World));
             var text = new StringWriter();
@@ -132,6 +133,7 @@ namespace ProjectorWarpingTool.Tests
             loaded.NormalizeAfterDeSerialize(0, false);
 
             Assert.IsType<ToricScreen>(loaded.Screens[0]);
+            Assert.Equal(ViewMode.OneToOne, loaded.ViewMode);
             Assert.Equal(0.3, ((ToricScreen)loaded.Screens[0]).DepressionTopBottom);
             Assert.Equal(world.Screens[0].ResultMesh3D.Mesh, loaded.Screens[0].ResultMesh3D.Mesh);
             Assert.Equal(1920, loaded.Viewport.Width);
@@ -165,6 +167,34 @@ namespace ProjectorWarpingTool.Tests
             Assert.Equal(eMeshValidity.Error, screen.ValidityMesh.Mesh[0]);
             Assert.Equal(eMeshValidity.Ok, screen.ValidityMesh.Mesh[17 * 11 - 1]);
             Assert.False(screen.TestScalerImplementable(world));
+        }
+
+        [Fact]
+        public void ACornerDraggedJustOffTheImageIsCorrectedUntilItCanBeSent()
+        {
+            World world = NewWorld();
+            // The window's drag, then its mouse-up correction (geometric type 0).
+            Point2D mouse = world.Viewport.ConvertPointGDITo2D(new PointGDI(-4, -3));
+            Assert.True(world.SetDesiredHardPoints2DToScreen(0, 0, mouse, new int[0], new int[0], new Point2D[0], world.EditMode,
+                world.Viewport, world.Projector, world.LimitterMode, 0, false));
+            world.Screens[0].ReduceScreenForAllMeshIsInProjector(world.Projector, world.LimitterMode, 0, false);
+            Assert.True(world.Screens[0].TestScalerImplementable(world));
+        }
+
+        [Fact]
+        public void OneToOneAfterSmallDrawsOneProjectorPixelPerCanvasPixel()
+        {
+            World world = NewWorld();
+            world.ViewMode = ViewMode.Small;
+            world.ViewMode = ViewMode.OneToOne;
+            // The window sizes the 1:1 canvas to the projector's resolution.
+            world.Viewport.Width = 1920;
+            world.Viewport.Height = 1200;
+            Point2D p = world.Projector.ConvertPointGDITo2D(new PointGDI(100, 50));
+            var gdi = new PointGDI();
+            world.Viewport.ConvertPoint2DToGDI(ref p, ref gdi);
+            Assert.Equal(100.0, gdi.X, 6);
+            Assert.Equal(50.0, gdi.Y, 6);
         }
 
         [Fact]
