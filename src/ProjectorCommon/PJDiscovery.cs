@@ -1,15 +1,19 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using System.Net;
+using System.Net.NetworkInformation;
+using System.Net.Sockets;
+using System.Threading;
 using WarpMapMaker2;
 
 namespace ProjectorCommon
 {
     /// <summary>
     /// Finds the projectors that answer on the command port and reads one projector's model info,
-    /// with the Get requests PJFtp makes. start() searches the addresses of the setting
-    /// PROJECTOR_DISCOVERY_ADDRESS (environment, comma-separated), 127.0.0.1 when unset.
+    /// with the Get requests PJFtp makes. start() asks every host of this machine's IPv4 networks,
+    /// at most the /24 around each interface's address, in parallel.
     /// </summary>
     public class PJDiscovery
     {
@@ -35,17 +39,62 @@ namespace ProjectorCommon
 
         public bool start(BackgroundWorker worker, DoWorkEventArgs e)
         {
-            string setting = Environment.GetEnvironmentVariable("PROJECTOR_DISCOVERY_ADDRESS");
             m_pjtInfoList.Clear();
-            foreach (string address in (string.IsNullOrEmpty(setting) ? "127.0.0.1" : setting).Split(','))
+            List<IPAddress> hosts = LocalNetworkHosts();
+            // One thread a host: each connect waits at most a second on either command port.
+            PJProjectorInfo[] found = new PJProjectorInfo[hosts.Count];
+            Thread[] threads = new Thread[hosts.Count];
+            for (int i = 0; i < hosts.Count; i++)
             {
-                IPAddress ipAddr;
-                if (IPAddress.TryParse(address.Trim(), out ipAddr))
+                int index = i;
+                threads[i] = new Thread(() => found[index] = FindProjector(hosts[index])) { IsBackground = true };
+                threads[i].Start();
+            }
+            foreach (Thread thread in threads)
+            {
+                thread.Join();
+            }
+            m_pjtInfoList.AddRange(found.Where(info => info != null));
+            return m_pjtInfoList.Count > 0;
+        }
+
+        /// <summary>
+        /// The hosts of each IPv4 network of this machine, its own addresses included; a network
+        /// wider than /24 gives the 254 hosts of the /24 around the interface's address.
+        /// </summary>
+        private static List<IPAddress> LocalNetworkHosts()
+        {
+            var hosts = new SortedSet<uint>();
+            foreach (NetworkInterface nic in NetworkInterface.GetAllNetworkInterfaces())
+            {
+                if (nic.OperationalStatus == OperationalStatus.Down)
                 {
-                    AddProjector(ipAddr);
+                    continue;
+                }
+                foreach (UnicastIPAddressInformation unicast in nic.GetIPProperties().UnicastAddresses)
+                {
+                    if (unicast.Address.AddressFamily != AddressFamily.InterNetwork)
+                    {
+                        continue;
+                    }
+                    byte[] bytes = unicast.Address.GetAddressBytes();
+                    uint address = (uint)(bytes[0] << 24 | bytes[1] << 16 | bytes[2] << 8 | bytes[3]);
+                    int prefix = Math.Max(unicast.PrefixLength, 24);
+                    uint mask = prefix >= 32 ? 0xFFFFFFFF : ~(0xFFFFFFFF >> prefix);
+                    uint first = address & mask, last = address | ~mask;
+                    // The network's own address and its broadcast address are no hosts.
+                    if (last - first > 1)
+                    {
+                        first++;
+                        last--;
+                    }
+                    for (uint host = first; host <= last; host++)
+                    {
+                        hosts.Add(host);
+                    }
                 }
             }
-            return m_pjtInfoList.Count > 0;
+            return hosts.Select(host => new IPAddress(new[] { (byte)(host >> 24), (byte)(host >> 16), (byte)(host >> 8), (byte)host })).ToList();
         }
 
         public bool startWithIPAddr(BackgroundWorker worker, DoWorkEventArgs e, string strIPAddr, string strDNSAddr)
@@ -63,7 +112,11 @@ namespace ProjectorCommon
                     return false;
                 }
             }
-            AddProjector(ipAddr);
+            PJProjectorInfo info = FindProjector(ipAddr);
+            if (info != null)
+            {
+                m_pjtInfoList.Add(info);
+            }
             return m_pjtInfoList.Count > 0;
         }
 
@@ -113,19 +166,24 @@ namespace ProjectorCommon
             }
         }
 
-        private void AddProjector(IPAddress ipAddr)
+        /// <summary>
+        /// The projector at this address, or null when none answers or its lens type is not
+        /// listed.
+        /// </summary>
+        private PJProjectorInfo FindProjector(IPAddress ipAddr)
         {
             int modelID = -1, curResID = -1, lensType = -1, lensIndex = -1, geoType = -1;
             if (!ConnectTCP_GetModelInfo(ipAddr, ref modelID, ref curResID, ref lensType, ref lensIndex, ref geoType) || modelID == -1)
             {
-                return;
+                return null;
             }
             int lens = lensType & 0xFF;
             if (lens == 0x12 || lens == 0x02 || (m_enableDraviriaModel && (lens == 0x00 || lens == 0x10)))
             {
                 string model = string.Format("0x{0:X4}", modelID);
-                m_pjtInfoList.Add(new PJProjectorInfo("Projector " + ipAddr, ipAddr.ToString(), "", model, model, 0, 1, 1));
+                return new PJProjectorInfo("Projector " + ipAddr, ipAddr.ToString(), "", model, model, 0, 1, 1);
             }
+            return null;
         }
     }
 }

@@ -10,8 +10,8 @@ namespace WarpMapMaker2
     ///
     /// The forward map gives, for each node of the source image's grid (the projector's mesh
     /// size, NumOfHorizontalMeshGeoSemi x NumOfVerticalMeshGeoSemi, node (i, j) standing for
-    /// source pixel (i * W / (H - 1), j * V / (V - 1))), the projector pixel where the screen's
-    /// result mesh puts it. The reverse map gives, for each node of the same grid taken as a
+    /// source pixel (i * width / (columns - 1), j * height / (rows - 1))), the projector pixel
+    /// where the screen's result mesh puts it. The reverse map gives, for each node of the same grid taken as a
     /// projector pixel, the source pixel shown there, or (-1, -1) out of view where the screen
     /// leaves it dark.
     ///

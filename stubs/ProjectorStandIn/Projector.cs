@@ -2,7 +2,8 @@
 // that stubs/native/HTCPJCMD.c builds (0x06 for a Set, 0x1D and a 16-bit little-endian value for
 // a Get, 0x15 when refused), keeps the registers that the program's workflows read and write, and
 // keeps the files written to it over TFTP (RFC 1350, octet mode) so that a later load returns
-// them. Power and the resolution class are settable, so that the program's refusals can be seen.
+// them; a blend store that nothing was sent to holds what a projector holds before any edit.
+// Power and the resolution class are settable, so that the program's refusals can be seen.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -110,6 +111,42 @@ namespace ProjectorStandIn
             }
         }
 
+        /// <summary>
+        /// A blend store's file before any edit, in the text layouts documented at the top of
+        /// src/WarpMapMaker2/GeoSemi.cs: the identity forward map of this resolution on the
+        /// projector's grid (65 columns, 64 * height / width + 1 rows), and full intensity; null
+        /// for any other file.
+        /// </summary>
+        private byte[] UneditedBlendFile(string name)
+        {
+            int width = ResolutionClass == 1 ? 1024 : ResolutionClass == 2 ? 1280 : 1920;
+            int height = ResolutionClass == 1 ? 768 : ResolutionClass == 2 ? 800 : ResolutionClass == 5 ? 1080 : 1200;
+            int columns = 65, rows = 64 * height / width + 1;
+            var text = new StringBuilder();
+            if (name.StartsWith("blend") && name.EndsWith("/Geo-forward0.txt"))
+            {
+                text.Append("GeoForward\n").Append(rows).Append('\n').Append(columns).Append('\n');
+                text.Append(width).Append('\n').Append(height).Append("\n\n\n\n\n\n\n");
+                for (int j = 0; j < rows; j++)
+                {
+                    for (int i = 0; i < columns; i++)
+                    {
+                        text.Append(i * width / (columns - 1)).Append('\t').Append(j * height / (rows - 1)).Append('\n');
+                    }
+                }
+            }
+            else if (name.StartsWith("blend") && name.EndsWith("/Geo-intensity0.txt"))
+            {
+                text.Append("GeoIntensity\n").Append(rows).Append('\n').Append(columns).Append('\n');
+                for (int n = 0; n < rows * columns; n++) text.Append("255\n");
+            }
+            else
+            {
+                return null;
+            }
+            return Encoding.ASCII.GetBytes(text.ToString());
+        }
+
         public void Start()
         {
             for (int store = 0; store < 3; store++) registers[LAST_SEND_MAP1 + store] = 0;
@@ -203,7 +240,7 @@ namespace ProjectorStandIn
                     }
                     else
                     {
-                        byte[] data = File(name == "forwardmap.bin" ? "store" + (Read(CURSOR_TYPE) - 16) + "/" + name : name);
+                        byte[] data = File(name == "forwardmap.bin" ? "store" + (Read(CURSOR_TYPE) - 16) + "/" + name : name) ?? UneditedBlendFile(name);
                         if (data == null) throw new IOException("File not found");
                         for (int block = 1; ; block++)
                         {

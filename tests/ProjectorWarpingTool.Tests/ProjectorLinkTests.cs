@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.IO;
+using System.Linq;
 using System.Net;
 using ProjectorCommon;
 using ProjectorStandIn;
@@ -124,6 +125,25 @@ namespace ProjectorWarpingTool.Tests
         }
 
         [Fact]
+        public void BlendLoadOfAStoreNothingWasSentToGivesTheGridCoveringTheWholeImage()
+        {
+            File.Delete(tmp + "Geo-forward0.txt");
+            File.Delete(tmp + "Geo-intensity0.txt");
+            Assert.Equal(WarpMapLoadResult.Success, Run(e => NewFtp().BlendMap_Load(null, e, IP, 3)));
+
+            // As ShowLoadGeoForward reads it: rows, columns, the resolution, nodes from line 12.
+            string[] forward = File.ReadAllLines(tmp + "Geo-forward0.txt");
+            Assert.Equal(new[] { "GeoForward", "41", "65", "1920", "1200" }, forward.Take(5));
+            Assert.Equal(11 + 65 * 41, forward.Length);
+            Assert.Equal("0\t0", forward[11]);
+            Assert.Equal("120\t0", forward[11 + 4]);
+            Assert.Equal("1920\t1200", forward[forward.Length - 1]);
+            string[] intensity = File.ReadAllLines(tmp + "Geo-intensity0.txt");
+            Assert.Equal(3 + 65 * 41, intensity.Length);
+            Assert.All(intensity.Skip(3), line => Assert.Equal("255", line));
+        }
+
+        [Fact]
         public void PreviewOnThenOffRestoresTheWarpingMode()
         {
             projector.Write(Projector.WARPING_MODE, 2);
@@ -184,6 +204,17 @@ namespace ProjectorWarpingTool.Tests
             projector.ResolutionClass = 5;
             Assert.Equal(WarpMapSendResult.Resolution_Unmatch, Run(e => NewFtp().WarpMap_Save(null, e, IP, 1)));
             Assert.Equal(WarpMapLoadResult.Resolution_Unmatch, Run(e => NewFtp().WarpMap_Load(null, e, IP, 1)));
+        }
+
+        [Fact]
+        public void SearchListsTheProjectorOnThisMachinesNetworkWithItsModel()
+        {
+            var discovery = new PJDiscovery();
+            Assert.True(discovery.init());
+            Assert.True(discovery.start(null, new DoWorkEventArgs(null)));
+            Assert.Equal(1, discovery.getPjtNum());
+            Assert.Equal(IP, discovery.getPjtInfo(0).getIPAddr());
+            Assert.Equal("0x8051", discovery.getPjtInfo(0).getModelName());
         }
 
         [Fact]
