@@ -123,7 +123,11 @@ namespace ProjectorStandIn
             int height = ResolutionClass == 1 ? 768 : ResolutionClass == 2 ? 800 : ResolutionClass == 5 ? 1080 : 1200;
             int columns = 65, rows = 64 * height / width + 1;
             var text = new StringBuilder();
-            if (name.StartsWith("blend") && name.EndsWith("/Geo-forward0.txt"))
+            if (!name.StartsWith("blend"))
+            {
+                return null;
+            }
+            if (name.EndsWith("/Geo-forward0.txt"))
             {
                 text.Append("GeoForward\n").Append(rows).Append('\n').Append(columns).Append('\n');
                 text.Append(width).Append('\n').Append(height).Append("\n\n\n\n\n\n\n");
@@ -135,7 +139,7 @@ namespace ProjectorStandIn
                     }
                 }
             }
-            else if (name.StartsWith("blend") && name.EndsWith("/Geo-intensity0.txt"))
+            else if (name.EndsWith("/Geo-intensity0.txt"))
             {
                 text.Append("GeoIntensity\n").Append(rows).Append('\n').Append(columns).Append('\n');
                 for (int n = 0; n < rows * columns; n++) text.Append("255\n");
